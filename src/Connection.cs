@@ -157,7 +157,7 @@ namespace Dal
                         case TypeCode.Int64:
                             // Numbers of zero or below mean "no filter". An id of 0 or -1
                             // therefore removes the clause rather than matching it.
-                            if (Decimal.Parse(par.valor.ToString()) > 0.00M)
+                            if (Convert.ToDecimal(par.valor) > 0.00M)
                             {
                                 _valor = " AND " + tabela + "." + _param + " = @" + _param;
                                 query = query.Replace("@" + _param, _valor);

@@ -36,8 +36,8 @@ namespace Dal.WsStocks
             tiposDocumentoVenda = String.Join("','", docsVenda.Select(d => (d ?? "").Replace("'", "''")));
             tiposDocumentoCompra = String.Join("','", docsCompra.Select(d => (d ?? "").Replace("'", "''")));
             
-            tiposDocumentoVenda = "'" + tiposDocumentoVenda.Substring(0, tiposDocumentoVenda.Length - 2);
-            tiposDocumentoCompra = "'" + tiposDocumentoCompra.Substring(0, tiposDocumentoCompra.Length - 2);
+            tiposDocumentoVenda = "'" + tiposDocumentoVenda + "'";
+            tiposDocumentoCompra = "'" + tiposDocumentoCompra + "'";
             
             // There are four branches joined with UNION ALL: current sales, current purchases,
             // archived sales and archived purchases. DocVenda marks sales (1) versus purchases
