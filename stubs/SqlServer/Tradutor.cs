@@ -89,7 +89,8 @@ namespace SqlServer
 
         /// <summary>
         /// After a CREATE TABLE: SQL Server stores the strings 'True' and 'False' written to a
-        /// bit column as 1 and 0, so triggers do the same here.
+        /// bit column as 1 and 0, and refuses a date before 1753 written to a datetime column,
+        /// so triggers do the same here.
         /// </summary>
         public static void DepoisDeCriar(SqliteConnection bd, string instrucao)
         {
@@ -97,9 +98,11 @@ namespace SqlServer
             if (!m.Success) return;
             string tabela = m.Groups[1].Value;
             foreach (var coluna in Colunas(bd, tabela))
-                if (coluna.Value == "bit")
-                    foreach (var evento in new[] { "INSERT", "UPDATE OF " + coluna.Key })
+                foreach (var evento in new[] { "INSERT", "UPDATE OF " + coluna.Key })
+                    if (coluna.Value == "bit")
                         Executa(bd, string.Format("CREATE TRIGGER \"{0}_{1}_{2}\" AFTER {2} ON {0} WHEN typeof(NEW.{1})='text' BEGIN UPDATE {0} SET {1}=(lower(NEW.{1})='true') WHERE rowid=NEW.rowid; END", tabela, coluna.Key, evento));
+                    else if (coluna.Value == "datetime")
+                        Executa(bd, string.Format("CREATE TRIGGER \"{0}_{1}_{2}\" BEFORE {2} ON {0} WHEN typeof(NEW.{1})='text' AND NEW.{1}<'1753' BEGIN SELECT RAISE(ABORT, 'The conversion of a nvarchar data type to a datetime data type resulted in an out-of-range value.'); END", tabela, coluna.Key, evento));
         }
 
         /// <summary>

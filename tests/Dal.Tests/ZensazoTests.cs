@@ -44,6 +44,17 @@ namespace Dal.Tests
         }
 
         [Fact]
+        public void tbTerceiros_AdicionaRegisto_sem_datas_da_erro_e_nada_escreve()
+        {
+            var dal = new tbTerceiros_Dal(new BaseDados().Ligacao);
+            dal.AdicionaRegisto(Terceiro("Sucatas Lda", "500000001"), out _);
+
+            Assert.Equal(0, dal.AdicionaRegisto(new tbTerceiros_Model { teNome = "Sem datas" }, out string mensagem));
+            Assert.StartsWith("Erro - ", mensagem);
+            Assert.Equal(new[] { "Sucatas Lda" }, dal.DevolveRegistos(0, null, null, null, null, Query("tbTerceiros")).Select(t => t.teNome));
+        }
+
+        [Fact]
         public void tbTerceiros_AtualizaRegisto()
         {
             var bd = new BaseDados();
