@@ -85,10 +85,10 @@ namespace Dal
                         valor = obj.ToString();
                         break;
                     case "DateTime":
-                        // Uses a fixed ISO-like format so the server reads the date the same way
-                        // whatever the web server culture is. For example, 3 Feb 2024 14:05
-                        // becomes "2024-02-03 14:05:00".
-                        valor = DateTime.Parse(obj.ToString()).ToString("yyyy-MM-dd HH:mm:ss");
+                        // Uses the ISO 8601 format so the server reads the date the same way
+                        // whatever the web server culture and the session language are. For
+                        // example, 3 Feb 2024 14:05 becomes "2024-02-03T14:05:00".
+                        valor = DateTime.Parse(obj.ToString()).ToString("yyyy-MM-ddTHH:mm:ss");
                         break;
                     default:
                         valor = "";
@@ -212,9 +212,8 @@ namespace Dal
             bool bGravaQuery = (!string.IsNullOrEmpty(retornoDados) && bool.Parse(retornoDados));
             string pathFicheiros = (HttpContext.Current == null ? "" : HttpContext.Current.Server.MapPath("~/QuerysExecutadas/"));
 
-            // The file count is checked before the Exists test below, so a missing folder throws
-            // here rather than being skipped.
-            if (bGravaQuery && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS)
+            // A missing folder skips the logging.
+            if (bGravaQuery && new DirectoryInfo(pathFicheiros).Exists && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS)
             {
                 try
                 {
@@ -254,7 +253,7 @@ namespace Dal
             bool bGravaQuery = (!string.IsNullOrEmpty(retornoDados) && bool.Parse(retornoDados));
             string pathFicheiros = (HttpContext.Current == null ? "" : HttpContext.Current.Server.MapPath("~/QuerysExecutadas/"));
 
-            bGravaQuery = (bGravaQuery && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS);
+            bGravaQuery = (bGravaQuery && new DirectoryInfo(pathFicheiros).Exists && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS);
             string pNomeFicheiro = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff_GET") + ".sql";
             // Starts with a newline so the parameter list is separated from the SQL already in the
             // file.
@@ -385,10 +384,10 @@ namespace Dal
         public void SetExecuta(string strsql)
         {
             string retornoDados = new Configuracoes_Dal().DevolveRegistoUnico(ficheiroConfiguracoes, "Global_GuardaQueryExecutadas").Valor;
-            bool bGravaQuery = (retornoDados != null && bool.Parse(retornoDados));
+            bool bGravaQuery = (!string.IsNullOrEmpty(retornoDados) && bool.Parse(retornoDados));
             string pathFicheiros = HttpContext.Current.Server.MapPath("~/QuerysExecutadas/");
 
-            if (bGravaQuery && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS)
+            if (bGravaQuery && new DirectoryInfo(pathFicheiros).Exists && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS)
             {
                 try
                 {
@@ -426,7 +425,7 @@ namespace Dal
             bool bGravaQuery = (!string.IsNullOrEmpty(retornoDados) && bool.Parse(retornoDados));
             string pathFicheiros = (HttpContext.Current == null ? "" : HttpContext.Current.Server.MapPath("~/QuerysExecutadas/"));
             
-            bGravaQuery = (bGravaQuery && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS);
+            bGravaQuery = (bGravaQuery && new DirectoryInfo(pathFicheiros).Exists && new DirectoryInfo(pathFicheiros).GetFiles().Length < MAX_FICHEIROS_QUERYS_GRAVADAS);
             string pNomeFicheiro = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff_SET") + ".sql";
 
             if (bGravaQuery)

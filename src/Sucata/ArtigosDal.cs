@@ -369,7 +369,7 @@ namespace Dal.Sucata
                     new Connection.ParametrosSql("@meObservacoes",modelo.meObservacoes),
                     new Connection.ParametrosSql("@loInactivo",modelo.loInactivo.ToString()),
                     new Connection.ParametrosSql("@inLocalizacao",modelo.inLocalizacao.ToString()),
-                    new Connection.ParametrosSql("@teLocalizacao",modelo.teLocalizacao.ToString()),
+                    new Connection.ParametrosSql("@teLocalizacao",modelo.teLocalizacao),
 
             };
 
@@ -481,7 +481,7 @@ namespace Dal.Sucata
 
         /// <summary>
         /// GetValor returns the stock as text, and the result is true only when it parses to a
-        /// positive int.
+        /// positive number.
         /// </summary>
         public bool ExisteStock(int  id)
         {
@@ -491,7 +491,7 @@ namespace Dal.Sucata
 
             var result = coneccao.GetValor(NomeTabela);
 
-            return int.Parse(result)> 0;
+            return double.Parse(result)> 0;
         }
 
 

@@ -63,8 +63,8 @@ namespace Dal.Sucata
                 "\t\tteContribuinte 'Nif',"+
                 "\t\tteCombustivel 'Combustivel',"+
                 "\t\tteChassi 'Vin',"+
-                "\t\tdhData_Matricula 'DataLivrete',"+
-                "\t\tdhData_Livrete 'DataMatricula',"+
+                "\t\tdhData_Matricula 'DataMatricula',"+
+                "\t\tdhData_Livrete 'DataLivrete',"+
                 "\t\tteNumero_Motor 'CodigoMotor',"+
                 "\t\tteComplementar_1 'CodigoTecdoc',"+
                 "\t\tteComplementar_2 'NumeroPortas',"+

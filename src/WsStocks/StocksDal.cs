@@ -55,7 +55,7 @@ namespace Dal.WsStocks
                             "        inner join Zensazo.dbo.tbArtigos on tbVendas_Linhas.inArtigo=tbArtigos.inNumero" +
                             "    where tbVendas_Linhas.inArtigo !=-1 and tbVendas_Linhas.inArtigo!=-2 AND " +
                             "       tbCCCliDocumentos.teCodigo  in (" + tiposDocumentoVenda + ") AND " +
-                            "        tbVendas_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-dd HH:mm:ss") + "' " +
+                            "        tbVendas_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-ddTHH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-ddTHH:mm:ss") + "' " +
                             "   union all " +
                             "   select tbCompras_Cabecalhos.teDocumento_Tipo,tbCompras_Cabecalhos.inDocumento_Numero, '', " +
                             "           tbCCForDocumentos.inResumo_Sinal,tbArtigos.nuStock_Real , " +
@@ -67,7 +67,7 @@ namespace Dal.WsStocks
                             "        inner join Zensazo.dbo.tbArtigos on tbCompras_Linhas.inArtigo=tbArtigos.inNumero" +
                             "    where tbCompras_Linhas.inArtigo !=-1 and tbCompras_Linhas.inArtigo!=-2 AND " +
                             "        tbCCForDocumentos.teCodigo  in (" + tiposDocumentoCompra + ") AND " +
-                            "         tbCompras_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-dd HH:mm:ss") + "' " +
+                            "         tbCompras_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-ddTHH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-ddTHH:mm:ss") + "' " +
                             "   UNION all " +
                             "   select tbVendas_Cabecalhos.teDocumento_Tipo,tbVendas_Cabecalhos.inDocumento_Numero, tbVendas_Cabecalhos.teRequisicao, " +
                             "           tbCCCliDocumentos.inResumo_Sinal,tbArtigos.nuStock_Real , " +
@@ -79,7 +79,7 @@ namespace Dal.WsStocks
                             "        inner join Zensazo.dbo.tbArtigos on tbVendas_Linhas.inArtigo=tbArtigos.inNumero" +
                             "    where tbVendas_Linhas.inArtigo !=-1 and tbVendas_Linhas.inArtigo!=-2 AND " +
                             "        tbCCCliDocumentos.teCodigo  in (" + tiposDocumentoVenda + ") AND " +
-                            "         tbVendas_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-dd HH:mm:ss") + "' " +
+                            "         tbVendas_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-ddTHH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-ddTHH:mm:ss") + "' " +
        
                             "   UNION all " +
                             "   select tbCompras_Cabecalhos.teDocumento_Tipo,tbCompras_Cabecalhos.inDocumento_Numero, '', " +
@@ -92,7 +92,7 @@ namespace Dal.WsStocks
                             "        inner join Zensazo.dbo.tbArtigos on tbCompras_Linhas.inArtigo=tbArtigos.inNumero" +
                             "    where tbCompras_Linhas.inArtigo !=-1 and tbCompras_Linhas.inArtigo!=-2 AND " +
                             "        tbCCForDocumentos.teCodigo  in (" + tiposDocumentoCompra + ") AND " +
-                            "         tbCompras_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-dd HH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+                            "         tbCompras_Cabecalhos.dhData_Execucao between  '" + dataInicial.ToString("yyyy-MM-ddTHH:mm:ss") + "' and '" + dataFinal.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
 
             // One StocksModel is built per row of the single result table. UNION ALL keeps
             // duplicates, so a line present in both databases appears twice.

@@ -151,9 +151,12 @@ namespace Dal.Zensazo
             query.Append("\t\t    ,inCodigo_Postal");
             query.Append("\t\t    ,loAlterado");
             query.Append("\t\t)");
+            query.Append("      OUTPUT inserted.inCodigo");
             query.Append("      VALUES");
             query.Append("         (");
-            query.Append("\t\t        @inCodigo");
+            // The code is taken in the insert itself, under a lock, so that two clients adding at
+            // the same time get different codes.
+            query.Append("\t\t        (SELECT ISNULL(MAX(inCodigo),0)+1 FROM tbTerceiros WITH (UPDLOCK, HOLDLOCK))");
             query.Append("\t\t       ,@teNome");
             query.Append("\t\t       ,@teMorada");
             query.Append("\t\t       ,@teContribuinte");
@@ -202,7 +205,7 @@ namespace Dal.Zensazo
             // than thrown.
             try
             {
-                coneccao.SetExecuta(query.ToString(), parametros);
+                max_inCodigo = coneccao.SetExecuta(query.ToString(), parametros);
                 saiMensagem = "OK";
                 return max_inCodigo;
             }

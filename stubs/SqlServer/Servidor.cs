@@ -231,7 +231,7 @@ namespace SqlServer
                     using (var cmd = bd.CreateCommand())
                     {
                         cmd.CommandText = Tradutor.Traduz(instrucao, Anexa);
-                        foreach (var p in parametros) cmd.Parameters.AddWithValue(p.Key, p.Value);
+                        foreach (var p in parametros) cmd.Parameters.AddWithValue(p.Key, Tradutor.Valor(p.Value));
                         using (var leitor = cmd.ExecuteReader())
                         {
                             if (leitor.FieldCount > 0) Done(s, fim, 0x11, Resultado(leitor, s));

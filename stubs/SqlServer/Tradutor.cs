@@ -52,6 +52,10 @@ namespace SqlServer
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", Opcoes);
             sql = Regex.Replace(sql, @"\bdatepart\s*\(\s*year\s*,", "0+strftime('%Y',", Opcoes);
             sql = Regex.Replace(sql, @"\b(\w+)\s*=\s*COUNT\s*\(\s*\*\s*\)\s*OVER\s*\(\s*\)", "COUNT(*) OVER() AS $1", Opcoes);
+            sql = Regex.Replace(sql, @"\bWITH\s*\(\s*UPDLOCK\s*,\s*HOLDLOCK\s*\)", "", Opcoes);
+            var saida = Regex.Match(sql, @"\bOUTPUT\s+inserted\.(\w+)", Opcoes);
+            if (saida.Success) sql = sql.Remove(saida.Index, saida.Length) + " RETURNING " + saida.Groups[1].Value;
+            sql = Regex.Replace(sql, "'" + DataIso + "'", "'$1 $2'");
             sql = Regex.Replace(sql, @"\bOFFSET\s+(\d+)\s+ROWS\s+FETCH\s+NEXT\s+(\d+)\s+ROWS\s+ONLY", "LIMIT $2 OFFSET $1", Opcoes);
             // "select top n" becomes a LIMIT at the end of that select: the end of the text, or
             // the parenthesis that closes its subquery.
@@ -71,6 +75,13 @@ namespace SqlServer
             }
             return sql;
         }
+
+        // SQL Server reads the text 'yyyy-MM-ddTHH:mm:ss' as a datetime whatever the session
+        // language; here dates are kept as 'yyyy-MM-dd HH:mm:ss' text.
+        const string DataIso = @"(\d{4}-\d{2}-\d{2})T(\d{2}:\d{2}:\d{2})";
+
+        public static object Valor(object valor) =>
+            valor is string texto ? Regex.Replace(texto, "^" + DataIso + "$", "$1 $2") : valor;
 
         // A '+' next to a string literal joins strings: SQLite's ||.
         static string Concatenacoes(string sql)

@@ -124,7 +124,7 @@ namespace Dal.Tests
             var bd = ComArtigos();
             bd.Executa("DROP TABLE tbArtigos");
 
-            Assert.False(new ArtigosDal(bd.Ligacao).AtualizaRegisto(new tbArtigos_Model { teLocalizacao = "" }, out string mensagem));
+            Assert.False(new ArtigosDal(bd.Ligacao).AtualizaRegisto(new tbArtigos_Model(), out string mensagem));
             Assert.StartsWith("Erro - ", mensagem);
             Assert.Contains("tbArtigos", mensagem);
         }
@@ -162,10 +162,12 @@ namespace Dal.Tests
         [Fact]
         public void ExisteReferencia_Stock_e_Preco()
         {
-            var dal = new ArtigosDal(ComArtigos().Ligacao);
+            var bd = ComArtigos();
+            bd.Executa("UPDATE tbArtigos SET nuStock_Real = 0.5 WHERE inNumero = 2");
+            var dal = new ArtigosDal(bd.Ligacao);
 
             Assert.Equal(new[] { true, false, false }, new[] { dal.ExisteReferencia("REF2"), dal.ExisteReferencia("REF3"), dal.ExisteReferencia("REF9") });
-            Assert.Equal(new[] { true, false }, new[] { dal.ExisteStock(1), dal.ExisteStock(3) });
+            Assert.Equal(new[] { true, true, false }, new[] { dal.ExisteStock(1), dal.ExisteStock(2), dal.ExisteStock(3) });
             Assert.Equal(new[] { true, false }, new[] { dal.ExistePreco(1), dal.ExistePreco(3) });
         }
 

@@ -42,7 +42,7 @@ namespace Dal.Tests
                 ("a|MAIOR", data), ("b", data), ("c", DateTime.MinValue));
 
             Assert.Equal("WHERE 1=1  AND t.a >= @a   AND t.b <= @b  ", query);
-            Assert.Equal(new[] { "@a=2024-02-03 14:05:00", "@b=2024-02-03 14:05:00" }, p.Select(x => x.Parametro + "=" + x.Valor));
+            Assert.Equal(new[] { "@a=2024-02-03T14:05:00", "@b=2024-02-03T14:05:00" }, p.Select(x => x.Parametro + "=" + x.Valor));
         }
 
         [Fact]
@@ -120,15 +120,21 @@ namespace Dal.Tests
             Assert.Equal("Abate", bd.Valor("SELECT teDescricao FROM tbTipo_Servico"));
         }
 
+        static string PastaComConfiguracao(string valor)
+        {
+            string pasta = BaseDados.PastaNova();
+            Directory.CreateDirectory(Path.Combine(pasta, "Configuracoes", "Online"));
+            File.WriteAllText(Path.Combine(pasta, "Configuracoes", "Online", "Configuracoes.xml"),
+                "<Configuracoes><Configuracao Chave=\"Global_GuardaQueryExecutadas\" Valor=\"" + valor + "\" /></Configuracoes>");
+            return pasta;
+        }
+
         [Fact]
         public void Regista_as_querys_quando_a_configuracao_o_pede()
         {
             var bd = new BaseDados();
-            string pasta = BaseDados.PastaNova();
-            Directory.CreateDirectory(Path.Combine(pasta, "Configuracoes", "Online"));
+            string pasta = PastaComConfiguracao("true");
             Directory.CreateDirectory(Path.Combine(pasta, "QuerysExecutadas"));
-            File.WriteAllText(Path.Combine(pasta, "Configuracoes", "Online", "Configuracoes.xml"),
-                "<Configuracoes><Configuracao Chave=\"Global_GuardaQueryExecutadas\" Valor=\"true\" /></Configuracoes>");
 
             Pedido.Corre(pasta, bd.Ligacao, ligacao => new Connection(ligacao).GetRegistos("SELECT teDescricao FROM tbTipo_Servico WHERE inCodigo = @inCodigo",
                 new List<Connection.ParametrosSql> { new Connection.ParametrosSql("@inCodigo", "3") }));
@@ -136,6 +142,22 @@ namespace Dal.Tests
             string registo = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(pasta, "QuerysExecutadas"), "*_GET.sql")));
             Assert.Contains("SELECT teDescricao FROM tbTipo_Servico WHERE inCodigo = @inCodigo", registo);
             Assert.Contains("Parametro:@inCodigo;Valor:3;", registo);
+        }
+
+        [Fact]
+        public void Sem_pasta_de_registo_ou_com_a_configuracao_vazia_as_querys_correm()
+        {
+            var bd = new BaseDados();
+            bd.Executa("INSERT INTO tbTipo_Servico VALUES (3, 'Reboque')");
+
+            Pedido.Corre(PastaComConfiguracao(""), bd.Ligacao, ligacao =>
+            {
+                new Connection(ligacao).SetExecuta("UPDATE tbTipo_Servico SET teDescricao = 'Abate' WHERE inCodigo = 3");
+                return null;
+            });
+            var dados = (System.Data.DataSet)Pedido.Corre(PastaComConfiguracao("true"), bd.Ligacao, ligacao => new Connection(ligacao).GetRegistos("SELECT teDescricao FROM tbTipo_Servico"));
+
+            Assert.Equal("Abate", dados.Tables[0].Rows[0][0]);
         }
     }
 }

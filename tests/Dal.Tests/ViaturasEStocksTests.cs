@@ -38,7 +38,7 @@ namespace Dal.Tests
 
             Assert.Equal(new[] { "AA-11-BB", "EE-33-FF" }, linhas.Select(l => l.Matricula));
             var l0 = linhas[0];
-            Assert.Equal(("Renault", "Ana", new DateTime(2010, 5, 1), new DateTime(2010, 5, 2), "75cv", "V1", 1d, false, "P1", new DateTime(2024, 1, 1, 10, 0, 0)),
+            Assert.Equal(("Renault", "Ana", new DateTime(2010, 5, 2), new DateTime(2010, 5, 1), "75cv", "V1", 1d, false, "P1", new DateTime(2024, 1, 1, 10, 0, 0)),
                 (l0.Marca, l0.Nome, l0.DataLivrete, l0.DataMatricula, l0.Potencia, l0.Referencia, l0.Stock, l0.Inativa, l0.Localizacao, l0.dhData_Criacao));
             Assert.True(linhas[1].Inativa);
         }
