@@ -33,13 +33,13 @@ namespace Dal.Sucata
         {
             // Left join on tbIva keeps articles whose byIva has no matching rate; nuTaxa is then
             // null for that row.
-            var NomeTabela = "select        teReferencia,       teReferencia_Segunda,      teDesignacao,        nuStock_Real,       moPreco_Venda,       inFamilia,       inSubFamilia,       tbIva.nuTaxa,       teDesignacao,       inNumero" +
+            var query = "select        teReferencia,       teReferencia_Segunda,      teDesignacao,        nuStock_Real,       moPreco_Venda,       inFamilia,       inSubFamilia,       tbIva.nuTaxa,       teDesignacao,       inNumero" +
                 "   from tbArtigos" +
                 "\t       left join tbIva on tbArtigos.byIva=tbIva.byCodigo "+
                 string.Format("  Where inNumero={0}",  idArtigo);
 
             // Only Tables[0] is read; the query yields a single result set.
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new ArtigosModel(tabela)).FirstOrDefault();
 
             return registos;
@@ -54,8 +54,8 @@ namespace Dal.Sucata
             // The inner joins drop articles whose family or family/subfamily pair has no row. The
             // left join keeps articles without a catalogue row, and an article with several
             // catalogue rows appears once per row.
-            var NomeTabela = " select         inNumero 'Numero',        teReferencia 'Codigo',        teReferencia_Segunda 'Referencia',        teDesignacao 'Designacao',        tbFamilias.teDescricao 'Familia',        tbSubFamilias.teDescricao 'SubFamilia',        nuStock_Real 'Stock',        moPreco_Venda 'Preco',        ISNULL(teCampo1,'') 'Campo1',          ISNULL(teCampo2,'') 'Campo2',          ISNULL(teCampo3,'') 'Campo3',          ISNULL(teCampo4,'') 'Campo4',          ISNULL(teCampo5,'') 'Campo5',          ISNULL(teCampo6,'') 'Campo6',          ISNULL(teCampo7,'') 'Campo7',          ISNULL(teCampo8,'') 'Campo8',          ISNULL(teCampo9,'') 'Campo9',          ISNULL(teCampo10,'') 'Campo10',         ISNULL(teCampo11,'') 'Campo11',         ISNULL(teCampo12,'') 'Campo12',         ISNULL(teCampo13,'') 'Campo13',         ISNULL(teCampo14,'') 'Campo14',         ISNULL(teCampo15,'') 'Campo15',         ISNULL(teCampo16,'') 'Campo16',         ISNULL(teCampo17,'') 'Campo17',         ISNULL(teCampo18,'') 'Campo18',         ISNULL(teCampo19,'') 'Campo19',         ISNULL(teCampo20,'') 'Campo20',          teLocalizacao 'Localizacao'      from tbArtigos        inner join tbFamilias on tbArtigos.inFamilia=tbFamilias.inCodigo        inner join tbSubFamilias on tbArtigos.inFamilia=tbSubFamilias.inFamilia and tbArtigos.inSubFamilia=tbSubFamilias.inCodigo        left join tbWebS_CatalogosArtigos on tbArtigos.inNumero=tbWebS_CatalogosArtigos.inArtigo    order by tbFamilias.inCodigo,tbSubFamilias.inCodigo";
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var query = " select         inNumero 'Numero',        teReferencia 'Codigo',        teReferencia_Segunda 'Referencia',        teDesignacao 'Designacao',        tbFamilias.teDescricao 'Familia',        tbSubFamilias.teDescricao 'SubFamilia',        nuStock_Real 'Stock',        moPreco_Venda 'Preco',        ISNULL(teCampo1,'') 'Campo1',          ISNULL(teCampo2,'') 'Campo2',          ISNULL(teCampo3,'') 'Campo3',          ISNULL(teCampo4,'') 'Campo4',          ISNULL(teCampo5,'') 'Campo5',          ISNULL(teCampo6,'') 'Campo6',          ISNULL(teCampo7,'') 'Campo7',          ISNULL(teCampo8,'') 'Campo8',          ISNULL(teCampo9,'') 'Campo9',          ISNULL(teCampo10,'') 'Campo10',         ISNULL(teCampo11,'') 'Campo11',         ISNULL(teCampo12,'') 'Campo12',         ISNULL(teCampo13,'') 'Campo13',         ISNULL(teCampo14,'') 'Campo14',         ISNULL(teCampo15,'') 'Campo15',         ISNULL(teCampo16,'') 'Campo16',         ISNULL(teCampo17,'') 'Campo17',         ISNULL(teCampo18,'') 'Campo18',         ISNULL(teCampo19,'') 'Campo19',         ISNULL(teCampo20,'') 'Campo20',          teLocalizacao 'Localizacao'      from tbArtigos        inner join tbFamilias on tbArtigos.inFamilia=tbFamilias.inCodigo        inner join tbSubFamilias on tbArtigos.inFamilia=tbSubFamilias.inFamilia and tbArtigos.inSubFamilia=tbSubFamilias.inCodigo        left join tbWebS_CatalogosArtigos on tbArtigos.inNumero=tbWebS_CatalogosArtigos.inArtigo    order by tbFamilias.inCodigo,tbSubFamilias.inCodigo";
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new ArtigosListagemExcelModel(tabela)).ToList();
 
             return registos;
@@ -70,8 +70,8 @@ namespace Dal.Sucata
         {
             // The inner join on family and subfamily drops articles with no definition row for
             // that pair, and the text and weight come from the definition, not the article.
-            var NomeTabela = "  select          tbArtigos.inNumero 'inNumero',          tbArtigos.inFamilia 'inFamilia',          tbArtigos.inSubFamilia 'inSubFamilia',          teReferencia 'Referencia',          teReferencia_Segunda 'ReferenciaSegunda',          tbWebS_CatalogosDefinicoes.teDescricaoEspanhol 'Designacao',          tbWebS_CatalogosDefinicoes.teDescricaoMilAnuncios 'Descricao',          tbArtigos.moPreco_Venda 'Preco',          tbArtigos.nuStock_Real 'Stock',          tbWebS_CatalogosDefinicoes.inPeso 'Peso'  from tbArtigos      inner join tbWebS_CatalogosDefinicoes on tbArtigos.inFamilia = tbWebS_CatalogosDefinicoes.inFamilia and tbArtigos.inSubFamilia = tbWebS_CatalogosDefinicoes.inSubFamilia  where loMilAnuncios = 1 and loInactivo=0 and nuStock_Real>0 AND moPreco_Venda>0 "; 
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var query = "  select          tbArtigos.inNumero 'inNumero',          tbArtigos.inFamilia 'inFamilia',          tbArtigos.inSubFamilia 'inSubFamilia',          teReferencia 'Referencia',          teReferencia_Segunda 'ReferenciaSegunda',          tbWebS_CatalogosDefinicoes.teDescricaoEspanhol 'Designacao',          tbWebS_CatalogosDefinicoes.teDescricaoMilAnuncios 'Descricao',          tbArtigos.moPreco_Venda 'Preco',          tbArtigos.nuStock_Real 'Stock',          tbWebS_CatalogosDefinicoes.inPeso 'Peso'  from tbArtigos      inner join tbWebS_CatalogosDefinicoes on tbArtigos.inFamilia = tbWebS_CatalogosDefinicoes.inFamilia and tbArtigos.inSubFamilia = tbWebS_CatalogosDefinicoes.inSubFamilia  where loMilAnuncios = 1 and loInactivo=0 and nuStock_Real>0 AND moPreco_Venda>0 "; 
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new ArtigosMilAnunciosModel(tabela)).ToList();
 
             return registos;
@@ -96,7 +96,7 @@ namespace Dal.Sucata
             // inNumero > 0 starts the WHERE clause so each filter below can be appended as " AND
             // ...". NrViaturas is always selected as 0, and Imagem is the path of the lowest
             // inOrdem image, or an empty string when there is none.
-            var NomeTabela = "SELECT " +
+            var query = "SELECT " +
                 "      inNumero, " +
                 "      teDesignacao, " +
                 "      teReferencia, " +
@@ -122,24 +122,24 @@ namespace Dal.Sucata
 
             // The vehicle count only gains the marca and modelo filters. It applies no other
             // filter and is not paged.
-            var NomeTabelaViaturas = " select count(*) from tbViaturas "+ 
+            var queryViaturas = " select count(*) from tbViaturas "+ 
                 " where loInactivo=0 ";
 
-            // Each filter added to NomeTabela must also be added to NomeTabelaTotal, or the total
+            // Each filter added to query must also be added to queryTotal, or the total
             // no longer matches the filtered rows.
-            var NomeTabelaTotal ="SELECT COUNT(*) FROM tbArtigos WHERE inNumero> 0";
+            var queryTotal ="SELECT COUNT(*) FROM tbArtigos WHERE inNumero> 0";
             if (!string.IsNullOrEmpty(referencia))
             {
-                NomeTabela += " AND tbArtigos.teReferencia = '"+referencia+"' ";
-                NomeTabelaTotal += " AND tbArtigos.teReferencia = '" + referencia + "' ";
+                query += " AND tbArtigos.teReferencia = '"+referencia+"' ";
+                queryTotal += " AND tbArtigos.teReferencia = '" + referencia + "' ";
             }
 
             // Spaces are removed from both the column and the pattern, so "AB 12" matches a stored
             // "AB12" and the other way round.
             if (!string.IsNullOrEmpty(referenciaSegunda))
                 {
-                    NomeTabela += " AND replace(tbArtigos.teReferencia_Segunda,' ','') LIKE replace('%" + referenciaSegunda + "%',' ','') ";
-                    NomeTabelaTotal += " AND replace(tbArtigos.teReferencia_Segunda,' ','') LIKE replace('%" + referenciaSegunda + "%',' ','') ";
+                    query += " AND replace(tbArtigos.teReferencia_Segunda,' ','') LIKE replace('%" + referenciaSegunda + "%',' ','') ";
+                    queryTotal += " AND replace(tbArtigos.teReferencia_Segunda,' ','') LIKE replace('%" + referenciaSegunda + "%',' ','') ";
                 }
 
           
@@ -148,7 +148,7 @@ namespace Dal.Sucata
             // spaces in both.
             if (!string.IsNullOrEmpty(livre))
             {
-                NomeTabela += " AND     (   replace(meObservacoes,' ' ,'') like REPLACE('%" + livre +
+                query += " AND     (   replace(meObservacoes,' ' ,'') like REPLACE('%" + livre +
                       "%',' ','') or              inNumero in              (              select inArtigo              from tbWebS_CatalogosArtigos              where replace(teCampo3,' ','') like replace('%" + livre +
                       "%',' ','') OR                         replace(teCampo4,' ','') like replace('%" + livre +
                       "%',' ','') OR                         replace(teCampo5,' ','') like replace('%" + livre +
@@ -170,7 +170,7 @@ namespace Dal.Sucata
                       "%',' ','')                         )         ) ";
                 // This must stay the same as the free-text clause above so the total counts the
                 // same rows.
-                NomeTabelaTotal += " AND     (   replace(meObservacoes,' ' ,'') like REPLACE('%" + livre +
+                queryTotal += " AND     (   replace(meObservacoes,' ' ,'') like REPLACE('%" + livre +
                       "%',' ','') or              inNumero in              (              select inArtigo"+
                       " from tbWebS_CatalogosArtigos              where replace(teCampo3,' ','') like replace('%" + livre +
                       "%',' ','') OR" +
@@ -200,51 +200,51 @@ namespace Dal.Sucata
             // publication, id and location below.
             if (idFamilia.HasValue && idFamilia.Value > 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.inFamilia ={0} ", idFamilia.Value);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.inFamilia ={0}  ", idFamilia.Value);
+                query += string.Format(" AND tbArtigos.inFamilia ={0} ", idFamilia.Value);
+                queryTotal += string.Format(" AND tbArtigos.inFamilia ={0}  ", idFamilia.Value);
             }
 
             if (idSubFamilia.HasValue && idSubFamilia.Value > 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.inSubFamilia ={0} ", idSubFamilia.Value);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.inSubFamilia ={0}  ", idSubFamilia.Value);
+                query += string.Format(" AND tbArtigos.inSubFamilia ={0} ", idSubFamilia.Value);
+                queryTotal += string.Format(" AND tbArtigos.inSubFamilia ={0}  ", idSubFamilia.Value);
             }
 
             if (idPublicado.HasValue && idPublicado.Value > 0)
             {
 
-                NomeTabela += string.Format("  AND inNumero in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idPublicado.Value);
-                NomeTabelaTotal += string.Format("  AND inNumero in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idPublicado.Value);
+                query += string.Format("  AND inNumero in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idPublicado.Value);
+                queryTotal += string.Format("  AND inNumero in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idPublicado.Value);
             }
 
             // Excludes articles already linked to that publication.
             if (idNaoPublicado.HasValue && idNaoPublicado.Value > 0)
             {
-                NomeTabela += string.Format("  AND inNumero not in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idNaoPublicado.Value);
-                NomeTabelaTotal += string.Format("  AND inNumero not in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idNaoPublicado.Value);
+                query += string.Format("  AND inNumero not in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idNaoPublicado.Value);
+                queryTotal += string.Format("  AND inNumero not in (select inArtigo from tbWebS_PublicacoesArtigos where inPublicacao={0}) ", idNaoPublicado.Value);
             }
 
             if (id > 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.inNumero ={0} ", id);
-                NomeTabelaTotal  += string.Format(" AND tbArtigos.inNumero ={0}  ", id);
+                query += string.Format(" AND tbArtigos.inNumero ={0} ", id);
+                queryTotal  += string.Format(" AND tbArtigos.inNumero ={0}  ", id);
             }
 
             // On the article query the brand is matched against catalogue teCampo1 ignoring
             // spaces. On the vehicle count it is matched against teMarca with spaces kept.
             if (!string.IsNullOrEmpty(marca))
             {
-                NomeTabela += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where  replace(teCampo1,' ','') LIKE replace('%" + marca + "%',' ','')) ";
-                NomeTabelaViaturas += " AND teMarca like '%" + marca + "%' ";
-                NomeTabelaTotal += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo1,' ','') LIKE replace('%" + marca + "%',' ',''))  ";
+                query += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where  replace(teCampo1,' ','') LIKE replace('%" + marca + "%',' ','')) ";
+                queryViaturas += " AND teMarca like '%" + marca + "%' ";
+                queryTotal += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo1,' ','') LIKE replace('%" + marca + "%',' ',''))  ";
             }
 
 
             if (!string.IsNullOrEmpty(modelo))
             {
-                NomeTabela += " AND  inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo2,' ','') LIKE replace('%" + modelo + "%',' ',''))  ";
-                NomeTabelaViaturas += " AND teModelo like '%" + modelo + "%' ";
-                NomeTabelaTotal += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo2,' ','') LIKE replace('%" + modelo + "%',' ',''))  ";
+                query += " AND  inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo2,' ','') LIKE replace('%" + modelo + "%',' ',''))  ";
+                queryViaturas += " AND teModelo like '%" + modelo + "%' ";
+                queryTotal += " AND inNumero in (select inArtigo from tbWebS_CatalogosArtigos where replace(teCampo2,' ','') LIKE replace('%" + modelo + "%',' ',''))  ";
             }
 
 
@@ -252,45 +252,45 @@ namespace Dal.Sucata
             // negative values skip the filter.
             if (qtdMin !=null && qtdMin >= 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.nuStock_Real >={0} ", qtdMin);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.nuStock_Real >={0}  ", qtdMin);
+                query += string.Format(" AND tbArtigos.nuStock_Real >={0} ", qtdMin);
+                queryTotal += string.Format(" AND tbArtigos.nuStock_Real >={0}  ", qtdMin);
             }
 
             if (qtdMax != null && qtdMax >= 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.nuStock_Real <={0} ", qtdMax);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.nuStock_Real <={0}  ", qtdMax);
+                query += string.Format(" AND tbArtigos.nuStock_Real <={0} ", qtdMax);
+                queryTotal += string.Format(" AND tbArtigos.nuStock_Real <={0}  ", qtdMax);
             }
 
 
             if (precoMin != null && precoMin >= 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.moPreco_Venda >={0} ", precoMin);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.moPreco_Venda >={0}  ", precoMin);
+                query += string.Format(" AND tbArtigos.moPreco_Venda >={0} ", precoMin);
+                queryTotal += string.Format(" AND tbArtigos.moPreco_Venda >={0}  ", precoMin);
             }
 
             if (precoMax != null && precoMax >= 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.moPreco_Venda <={0} ", precoMax);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.moPreco_Venda <={0}  ", precoMax);
+                query += string.Format(" AND tbArtigos.moPreco_Venda <={0} ", precoMax);
+                queryTotal += string.Format(" AND tbArtigos.moPreco_Venda <={0}  ", precoMax);
             }
 
             if (inLocalizacao != null && inLocalizacao > 0)
             {
-                NomeTabela += string.Format(" AND tbArtigos.inLocalizacao={0} ", inLocalizacao);
-                NomeTabelaTotal += string.Format(" AND tbArtigos.inLocalizacao={0}  ", inLocalizacao);
+                query += string.Format(" AND tbArtigos.inLocalizacao={0} ", inLocalizacao);
+                queryTotal += string.Format(" AND tbArtigos.inLocalizacao={0}  ", inLocalizacao);
             }
 
             // Inactive articles are excluded only when the flag is explicitly false. Null or true
             // shows them.
             if (mostraInativos != null && mostraInativos == false)
             {
-                NomeTabela += " AND tbArtigos.loInactivo = 0  ";
-                NomeTabelaTotal += " AND tbArtigos.loInactivo = 0   ";
+                query += " AND tbArtigos.loInactivo = 0  ";
+                queryTotal += " AND tbArtigos.loInactivo = 0   ";
             }
 
             // OFFSET/FETCH below needs this ORDER BY to come first in the SQL text.
-            NomeTabela += " ORDER BY tbArtigos.inNumero ";
+            query += " ORDER BY tbArtigos.inNumero ";
 
 
              nrViaturas = 0;
@@ -298,7 +298,7 @@ namespace Dal.Sucata
             {
                 // Only runs when marca or modelo narrowed the vehicle count. The single COUNT(*)
                 // cell is parsed as an int.
-                nrViaturas =int.Parse( coneccao.GetRegistos(NomeTabelaViaturas).Tables[0].Rows[0].ItemArray[0].ToString());
+                nrViaturas =int.Parse( coneccao.GetRegistos(queryViaturas).Tables[0].Rows[0].ItemArray[0].ToString());
             }
 
             totalRegistos = 0;
@@ -309,12 +309,12 @@ namespace Dal.Sucata
             {
                 pagina = pagina - 1;
                 int nrInicial = pagina.Value * nRecords.Value;
-                NomeTabela += string.Format(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY ", nrInicial, nRecords);
-                totalRegistos  = int.Parse(coneccao.GetRegistos(NomeTabelaTotal).Tables[0].Rows[0].ItemArray[0].ToString());
+                query += string.Format(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY ", nrInicial, nRecords);
+                totalRegistos  = int.Parse(coneccao.GetRegistos(queryTotal).Tables[0].Rows[0].ItemArray[0].ToString());
             }
 
 
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new ArtigosListagemModel(tabela)).ToList();
 
             return registos;
@@ -398,13 +398,13 @@ namespace Dal.Sucata
             saiMensagem = "";
 
 
-            var NomeTabela = "UPDATE tbArtigos SET loInactivo=1,moPreco_Venda=0,nuStock_Real=0 WHERE teReferencia='"+EscapaTexto(referencia)+"' ";
+            var query = "UPDATE tbArtigos SET loInactivo=1,moPreco_Venda=0,nuStock_Real=0 WHERE teReferencia='"+EscapaTexto(referencia)+"' ";
 
 
 
             try
             {
-                coneccao.SetExecuta(NomeTabela);
+                coneccao.SetExecuta(query);
                 saiMensagem = "OK";
                 return true;
             }
@@ -422,13 +422,13 @@ namespace Dal.Sucata
 
             // ToString uses the current culture, so a comma decimal separator is swapped for the
             // dot SQL expects. Example: 12,50 becomes 12.50.
-            var NomeTabela = string.Format("UPDATE tbArtigos SET moPreco_Venda={0} WHERE inNumero={1} ",preco.ToString().Replace(",","."),inArtigo);
+            var query = string.Format("UPDATE tbArtigos SET moPreco_Venda={0} WHERE inNumero={1} ",preco.ToString().Replace(",","."),inArtigo);
 
 
 
             try
             {
-                coneccao.SetExecuta(NomeTabela);
+                coneccao.SetExecuta(query);
                 saiMensagem = "OK";
                 return true;
             }
@@ -446,13 +446,13 @@ namespace Dal.Sucata
             saiMensagem = "";
 
 
-            var NomeTabela = string.Format("UPDATE tbArtigos SET teLocalizacao='{0}' ,inLocalizacao={1} WHERE inNumero={2} ", EscapaTexto(localizacao),inLocalizacao, inArtigo);
+            var query = string.Format("UPDATE tbArtigos SET teLocalizacao='{0}' ,inLocalizacao={1} WHERE inNumero={2} ", EscapaTexto(localizacao),inLocalizacao, inArtigo);
 
 
 
             try
             {
-                coneccao.SetExecuta(NomeTabela);
+                coneccao.SetExecuta(query);
                 saiMensagem = "OK";
                 return true;
             }
@@ -471,9 +471,9 @@ namespace Dal.Sucata
         {
 
 
-            var NomeTabela = "SELECT COUNT(*) FROM tbArtigos WHERE teReferencia_Segunda='" + EscapaTexto(referencia) + "' and loInactivo=0";
+            var query = "SELECT COUNT(*) FROM tbArtigos WHERE teReferencia_Segunda='" + EscapaTexto(referencia) + "' and loInactivo=0";
 
-            var result = coneccao.GetValor(NomeTabela);
+            var result = coneccao.GetValor(query);
 
             return int.Parse(result) > 0;
         }
@@ -487,9 +487,9 @@ namespace Dal.Sucata
         {
 
 
-            var NomeTabela = string.Format("SELECT nuStock_Real FROM tbArtigos WHERE inNumero={0}", id);
+            var query = string.Format("SELECT nuStock_Real FROM tbArtigos WHERE inNumero={0}", id);
 
-            var result = coneccao.GetValor(NomeTabela);
+            var result = coneccao.GetValor(query);
 
             return double.Parse(result)> 0;
         }
@@ -503,9 +503,9 @@ namespace Dal.Sucata
         {
 
 
-            var NomeTabela = string.Format("SELECT moPreco_Venda FROM tbArtigos WHERE inNumero={0}", id);
+            var query = string.Format("SELECT moPreco_Venda FROM tbArtigos WHERE inNumero={0}", id);
 
-            var result = coneccao.GetValor(NomeTabela);
+            var result = coneccao.GetValor(query);
 
             return decimal.Parse(result)> 0;
         }

@@ -24,7 +24,7 @@ namespace Dal.Sucata
         /// </summary>
         public Model.Sucata.ViaturasModel DevolveDadosViatura(string matricula)
         {
-            var NomeTabela = "select  " +
+            var query = "select  " +
                 "\t\tteMatricula, " +
                 "\t\tteMarca, " +
                 "\t\tteModelo, " +
@@ -36,7 +36,7 @@ namespace Dal.Sucata
                 "\tfrom tbViaturas " +
                 "\twhere teMatricula='" + EscapaTexto(matricula) + "'";
 
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new Model.Sucata.ViaturasModel(tabela)).FirstOrDefault();
 
             return registos;
@@ -51,7 +51,7 @@ namespace Dal.Sucata
         {
             // Each alias is the column name the export model reads, so renaming one here also
             // means changing ViaturasListagemModel.
-            var NomeTabela = "  select " +
+            var query = "  select " +
                 "\t\tteMatricula 'Matricula', " +
                 "\t\tteMarca 'Marca', " +
                 "\t\tteModelo 'Modelo', " +
@@ -92,7 +92,7 @@ namespace Dal.Sucata
                 "\t\tinner join tbArtigos on tbViaturas.teMatricula=tbArtigos.teReferencia"+
                 "\torder by tbViaturas.dhData_Criacao";
 
-            var registos = (from tabela in coneccao.GetRegistos(NomeTabela).Tables[0].AsEnumerable()
+            var registos = (from tabela in coneccao.GetRegistos(query).Tables[0].AsEnumerable()
                             select new Model.Sucata.ViaturasListagemModel(tabela)).ToList();
 
             return registos;
