@@ -40,7 +40,7 @@ namespace Dal.Zensazo
         /// </summary>
         public List<tbTerceiros_Model> DevolveRegistos(int id, string teNome, string teContribuinte, int? pagina, int? numeroRegistos, string ficheiro)
         {
-            string paginar = "";
+            string filtro = "";
             List<Connection.ParametrosSql> parametros = new List<Connection.ParametrosSql>();
             string query = QueryPrincipal(ficheiro);
 
@@ -49,8 +49,8 @@ namespace Dal.Zensazo
                 // The placeholder is replaced by a fragment that reuses the same name as a real
                 // SQL parameter. Each name is replaced once, before the next placeholder is
                 // handled, so the reused names are not touched again.
-                paginar = "   AND tbTerceiros.inCodigo = @inCodigo ";
-                query = query.Replace("@inCodigo", paginar);
+                filtro = "   AND tbTerceiros.inCodigo = @inCodigo ";
+                query = query.Replace("@inCodigo", filtro);
                 parametros.Add(new Connection.ParametrosSql("@inCodigo", id + ""));
             }
             else
@@ -62,8 +62,8 @@ namespace Dal.Zensazo
             {
                 // Matches the name anywhere in the text. The value travels as a parameter and is
                 // never spliced into the SQL.
-                paginar = "   AND tbTerceiros.teNome LIKE '%'+@teNome+'%' ";
-                query = query.Replace("@teNome", paginar);
+                filtro = "   AND tbTerceiros.teNome LIKE '%'+@teNome+'%' ";
+                query = query.Replace("@teNome", filtro);
                 parametros.Add(new Connection.ParametrosSql("@teNome", teNome));
             }
             else
@@ -73,8 +73,8 @@ namespace Dal.Zensazo
 
             if (!string.IsNullOrEmpty(teContribuinte))
             {
-                paginar = "   AND tbTerceiros.teContribuinte LIKE '%'+@teContribuinte+'%' ";
-                query = query.Replace("@teContribuinte", paginar);
+                filtro = "   AND tbTerceiros.teContribuinte LIKE '%'+@teContribuinte+'%' ";
+                query = query.Replace("@teContribuinte", filtro);
                 parametros.Add(new Connection.ParametrosSql("@teContribuinte", teContribuinte));
             }
             else
@@ -92,9 +92,9 @@ namespace Dal.Zensazo
                 // Converts the 1-based page to a row offset. For example, pagina 3 with
                 // numeroRegistos 20 becomes OFFSET 40, which skips rows 1 to 40.
                 pagina = pagina - 1;
-                int Pagina = pagina.Value * numeroRegistos.Value;
+                int nrInicial = pagina.Value * numeroRegistos.Value;
 
-                query = query + $" OFFSET {Pagina} ROWS FETCH NEXT {numeroRegistos} ROWS ONLY ";
+                query = query + $" OFFSET {nrInicial} ROWS FETCH NEXT {numeroRegistos} ROWS ONLY ";
                 // COUNT(*) OVER() is evaluated before OFFSET/FETCH, so every row on the page
                 // carries the total number of matches across all pages.
                 query = query.Replace("@paginado", "Total = COUNT(*) OVER()");

@@ -38,16 +38,16 @@ namespace Dal.Zensazo
         public List<tbTipo_Servico_Model> DevolveRegistos(string designacao, int id ,string ficheiro)
         {
 
-            string paginar = "";
+            string filtro = "";
 
             var parametros = new List<Connection.ParametrosSql>();
             string query = QueryPrincipal(ficheiro);
 
             if (id>0)
             {
-                // paginar starts empty, so this holds only the code filter.
-                paginar += "   AND tbTipo_Servico.inCodigo= @inCodigo ";
-                query = query.Replace("@inCodigo", paginar);
+                // filtro starts empty, so this holds only the code filter.
+                filtro += "   AND tbTipo_Servico.inCodigo= @inCodigo ";
+                query = query.Replace("@inCodigo", filtro);
                 parametros.Add(new Connection.ParametrosSql("@inCodigo", id + ""));
 
             }
@@ -58,8 +58,8 @@ namespace Dal.Zensazo
             if (!string.IsNullOrEmpty(designacao))
             {
                 // Matches the description anywhere. The value is bound as a parameter.
-                paginar = "   AND (tbTipo_Servico.teDescricao like '%'+@teDescricao+'%') ";
-                query = query.Replace("@teDescricao", paginar);
+                filtro = "   AND (tbTipo_Servico.teDescricao like '%'+@teDescricao+'%') ";
+                query = query.Replace("@teDescricao", filtro);
 
                 parametros.Add(new Connection.ParametrosSql("@teDescricao", designacao));
 

@@ -38,14 +38,14 @@ namespace Dal.Zensazo
         /// </summary>
         public List<tbTipos_Contas_Model> DevolveRegistos(int id, string designacao,  int? pagina, int? numeroRegistos, string ficheiro)
         {
-            string paginar = "";
+            string filtro = "";
             List<Connection.ParametrosSql> parametros = new List<Connection.ParametrosSql>();
             string query = QueryPrincipal(ficheiro);
 
             if (id > 0)
             {
-                paginar = "   AND tbTipos_Contas.byCodigo = @byCodigo ";
-                query = query.Replace("@byCodigo", paginar);
+                filtro = "   AND tbTipos_Contas.byCodigo = @byCodigo ";
+                query = query.Replace("@byCodigo", filtro);
                 parametros.Add(new Connection.ParametrosSql("@byCodigo", id + ""));
             }
             else
@@ -55,8 +55,8 @@ namespace Dal.Zensazo
 
             if (!string.IsNullOrEmpty(designacao))
             {
-                paginar = "   AND tbTipos_Contas.teDescricao LIKE '%'+@teDescricao+'%' ";
-                query = query.Replace("@teDescricao", paginar);
+                filtro = "   AND tbTipos_Contas.teDescricao LIKE '%'+@teDescricao+'%' ";
+                query = query.Replace("@teDescricao", filtro);
                 parametros.Add(new Connection.ParametrosSql("@teDescricao", designacao));
             }
             else
@@ -69,9 +69,9 @@ namespace Dal.Zensazo
             if (pagina != null && numeroRegistos != null && pagina > 0 && numeroRegistos > 0)
             {
                 pagina = pagina - 1;
-                int Pagina = pagina.Value * numeroRegistos.Value;
+                int nrInicial = pagina.Value * numeroRegistos.Value;
 
-                query = query + $" OFFSET {Pagina} ROWS FETCH NEXT {numeroRegistos} ROWS ONLY ";
+                query = query + $" OFFSET {nrInicial} ROWS FETCH NEXT {numeroRegistos} ROWS ONLY ";
                 query = query.Replace("@paginado", "Total = COUNT(*) OVER()");
 
             }
