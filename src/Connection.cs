@@ -44,7 +44,7 @@ namespace Dal
             public ParametrosSql(string parametro, string valor)
             {
                 this.Parametro = parametro;
-                this.Valor = (valor == null ? "" : valor.ToString());
+                this.Valor = valor ?? "";
             }
             /// <summary>
             /// Turns a value into the text form SQL Server accepts. Any type not listed below,
@@ -123,9 +123,9 @@ namespace Dal
                                 if (par.parametro.Contains("LISTA"))
                                 {
                                     _valor = " AND " + tabela + "." + _param + " IN (";
-                                    foreach (string _pById in par.valor.ToString().Split(';'))
+                                    foreach (string _item in par.valor.ToString().Split(';'))
                                     {
-                                        _valor += "'" + _pById.Replace("'", "''") + "',";
+                                        _valor += "'" + _item.Replace("'", "''") + "',";
                                     }
                                     // Removes the trailing comma left by the loop.
                                     _valor = _valor.Substring(0, _valor.Length - 1) + ") ";
@@ -355,7 +355,7 @@ namespace Dal
                 conn.Open();
                 using (SqlDataReader dr = cmd.ExecuteReader())
                 {
-                    return dr.HasRows ? true : false;
+                    return dr.HasRows;
                 }
             }
         }
@@ -372,7 +372,7 @@ namespace Dal
                     conn.Open();
                     using (var dr = cmd.ExecuteReader())
                     {
-                        return dr.HasRows ? true : false;
+                        return dr.HasRows;
                     }
                 }
             }
@@ -478,12 +478,12 @@ namespace Dal
                         }
                     }
                     conn.Open();
-                    object query = cmd.ExecuteScalar();
+                    object resultado = cmd.ExecuteScalar();
                     conn.Close();
                     int resultReturn = 0;
-                    if (query != null)
+                    if (resultado != null)
                     {
-                        Int32.TryParse(query.ToString(), out resultReturn);
+                        Int32.TryParse(resultado.ToString(), out resultReturn);
                     }
                     return resultReturn;
                 }

@@ -96,12 +96,7 @@ namespace Dal.WsStocks
 
             // One StocksModel is built per row of the single result table. UNION ALL keeps
             // duplicates, so a line present in both databases appears twice.
-            return coneccao.GetRegistos(strsql).Tables[0].AsEnumerable().Select(tabela =>
-
-            {
-                return new StocksModel(tabela);
-            }
-            ).ToList();
+            return coneccao.GetRegistos(strsql).Tables[0].AsEnumerable().Select(tabela => new StocksModel(tabela)).ToList();
             
         }
         #endregion
